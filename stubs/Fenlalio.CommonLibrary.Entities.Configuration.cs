@@ -1,5 +1,4 @@
 // Stand-in for the Fenlalio common library's node configuration: the marketplace nodes and their Receiver service endpoints.
-using Fenlalio.CommonLibrary.Entities;
 
 namespace Fenlalio.CommonLibrary.Entities.Configuration
 {

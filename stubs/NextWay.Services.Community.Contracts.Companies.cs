@@ -1,7 +1,6 @@
 // Stand-in for the NextWay Companies service: answers the marketplace configurations stored for the
 // requested company codes on the requested portal.
 using System.Linq;
-using Fenlalio.CommonLibrary.Collections;
 using Fenlalio.CommonLibrary.Entities;
 using Fenlalio.CommonLibrary.Services.Contracts.Implementation;
 using Fenlalio.CommonLibrary.SOA;
