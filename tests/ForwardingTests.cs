@@ -13,7 +13,6 @@ namespace Fenlalio.Communication.Library.ContractDispatcherAgent.Tests
         [Theory]
         [InlineData(typeof(ContractDocumentDispatcherAgent), AddressFieldNameEnum.CompanyCode)]
         [InlineData(typeof(ContractDispatcherAgent), AddressFieldNameEnum.CompanyCode)]
-        [InlineData(typeof(SupplierWarrantyDispatcherAgent), AddressFieldNameEnum.CompanyName)]
         [InlineData(typeof(ContractInvoiceDispatcherAgent), AddressFieldNameEnum.SoaRecipientSpecificCode)]
         [InlineData(typeof(ContractExecutionPlanDispatcherAgent), AddressFieldNameEnum.SoaRecipientSpecificCode)]
         public void Agent_delivers_the_item_to_the_recipients_node(Type agentType, AddressFieldNameEnum field)
@@ -23,6 +22,16 @@ namespace Fenlalio.Communication.Library.ContractDispatcherAgent.Tests
             AssertDelivered(reports, AcknowledgeTypeEnum.Delivery);
             var envelope = Assert.Single(new EntityRepository<Envelope>("MarketplaceNode1").GetAll());
             Assert.Equal(("C0", "Document", "<Document/>", "C2"), (envelope.SenderCompanyCode, envelope.ContentClassName, envelope.ContentData, envelope.Recipients.Single().Fields.Single().Value));
+        }
+
+        [Fact]
+        public void Supplier_warranty_agent_finds_the_node_by_the_recipients_code_and_not_its_name()
+        {
+            var item = new OutboxItem { CompanyCode = "C0", ContentClassName = "SupplierWarranty", ContentData = "<Document/>", AcknowledgeType = AcknowledgeTypeEnum.Delivery };
+            var recipient = new CommunicationAddress { Fields = { new CommunicationAddressField { Name = AddressFieldNameEnum.CompanyName, Value = "Company Two" }, new CommunicationAddressField { Name = AddressFieldNameEnum.SoaRecipientSpecificCode, Value = "C2" } } };
+
+            AssertDelivered(new SupplierWarrantyDispatcherAgent().SendItem(item, new[] { recipient }, false).ToList(), AcknowledgeTypeEnum.Delivery);
+            Assert.Single(new EntityRepository<Envelope>("MarketplaceNode1").GetAll());
         }
 
         [Fact]

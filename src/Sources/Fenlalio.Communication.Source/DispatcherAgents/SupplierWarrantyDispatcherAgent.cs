@@ -26,7 +26,7 @@ namespace Fenlalio.Communication.Library.ContractDispatcherAgent
 
 			var companyNames =
 				targetRecipients.Select(
-					addr => addr.Fields.First(fld => fld.Name == AddressFieldNameEnum.CompanyName).Value).ToList();
+					addr => addr.Fields.First(fld => fld.Name == AddressFieldNameEnum.SoaRecipientSpecificCode).Value).ToList();
 
 			if (companyNames.Count != 1)
 				{
