@@ -24,11 +24,11 @@ namespace Fenlalio.Communication.Library.ContractDispatcherAgent
 		{
 			List<DeliveryReport> deliveryReports = new List<DeliveryReport>();
 
-			var companyNames =
+			var companyCodes =
 				targetRecipients.Select(
 					addr => addr.Fields.First(fld => fld.Name == AddressFieldNameEnum.SoaRecipientSpecificCode).Value).ToList();
 
-			if (companyNames.Count != 1)
+			if (companyCodes.Count != 1)
 				{
 					AddErrorsToDeliveryReportList(deliveryReports,
 												targetRecipients, "Only one recipient is allowed.");
@@ -48,7 +48,7 @@ namespace Fenlalio.Communication.Library.ContractDispatcherAgent
 								CompanyCode = item.CompanyCode
 							})
 					{
-						CompanyCodes = new StringListDataRecord(companyNames),
+						CompanyCodes = new StringListDataRecord(companyCodes),
 						PortalCode = ConfigurationManager.AppSettings["PortalCode"]
 					};
 
@@ -58,7 +58,7 @@ namespace Fenlalio.Communication.Library.ContractDispatcherAgent
 
 			if (companyMarketPlaces != null && companyMarketPlaces.Count == 1)
 			{
-				var marketConfCode = companyMarketPlaces.Items[0];
+				var marketplaceConfiguration = companyMarketPlaces.Items[0];
 
 				//get end point's name
 				var nodeConfsByMarketPlaceCodes = NodeConfiguration.Repository.GetAll().ToDictionary(k => string.IsNullOrWhiteSpace(k.NodePrefix) ? k.NodeUniqueId : k.NodePrefix,
@@ -69,7 +69,7 @@ namespace Fenlalio.Communication.Library.ContractDispatcherAgent
 
 				DeliverMessageResponseMessage response = null;
 
-                using (ReceiverServiceClient receiverClient = new ReceiverServiceClient(nodeConfsByMarketPlaceCodes[marketConfCode.MarketplaceConfigurationCode]))
+                using (ReceiverServiceClient receiverClient = new ReceiverServiceClient(nodeConfsByMarketPlaceCodes[marketplaceConfiguration.MarketplaceConfigurationCode]))
                 {
                     var request = new DeliverMessageRequestMessage(new RequestMessageInfo
                     {
