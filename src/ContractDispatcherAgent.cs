@@ -61,7 +61,7 @@ namespace Fenlalio.Communication.Library.ContractDispatcherAgent
 				if (document["DataFields"]["publicFilesIsOnExternalStorage"] != null)
 				{
 					publicFilesIsOnExternalStorage = Boolean.Parse(document["DataFields"]["publicFilesIsOnExternalStorage"].InnerXml);
-				};
+				}
 				
 
 				if (!String.IsNullOrEmpty(identifier))
@@ -75,7 +75,7 @@ namespace Fenlalio.Communication.Library.ContractDispatcherAgent
 					}
 
 					
-					string transactioncode = "CreateContractDetailFromProcurementContract";
+					string transactionCode = "CreateContractDetailFromProcurementContract";
 
 					ApplicationInfo aInfo = new ApplicationInfo
 					{
@@ -96,7 +96,7 @@ namespace Fenlalio.Communication.Library.ContractDispatcherAgent
 						DocumentType = "NextWay.Entities.Marketplace.Tendering.ProcurementContract"
 					};
 
-					var transaction = new CreateContractDetailFromProcurementContractBusinessTransaction(new BusinessTransaction(transactioncode, aInfo, sInfo,
+					var transaction = new CreateContractDetailFromProcurementContractBusinessTransaction(new BusinessTransaction(transactionCode, aInfo, sInfo,
 						processInfo, false));
 
 					
